@@ -1,0 +1,35 @@
+// Stands in for the BepInEx mod loader: the plug-in attribute, the plug-in base class and a small
+// working replacement of its config file.
+using BepInEx.Configuration;
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            this.Version = Version;
+        }
+
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+    }
+
+    public abstract class BaseUnityPlugin
+    {
+        protected BaseUnityPlugin()
+        {
+            string guid = GetType().GetCustomAttribute<BepInPlugin>().GUID;
+            Config = new ConfigFile(Path.Combine("BepInEx", "config", guid + ".cfg"));
+        }
+
+        public ConfigFile Config { get; }
+    }
+}

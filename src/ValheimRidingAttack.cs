@@ -55,7 +55,7 @@ namespace ValheimRidingAttack
             // Names must match the item's shared name exactly and case-sensitively, as HashSet
             // uses the default string comparer.
             PrimaryAttackNames = Config.Bind<string>("Settings", "PrimaryAttackNames", "lox bite", "List of attacks which are used as primary attacks. (comma separated)");
-            SecondaryAttackNames = Config.Bind<string>("Settings", "SecondaryAttackNames", "slap", "List of attacks which are used as primary attacks. (comma separated)");
+            SecondaryAttackNames = Config.Bind<string>("Settings", "SecondaryAttackNames", "slap", "List of attacks which are used as secondary attacks. (comma separated)");
             Attack3Names = Config.Bind<string>("Settings", "Attack3Names", "", "List of attacks which are used as third attacks. (comma separated)");
             Attack4Names = Config.Bind<string>("Settings", "Attack4Names", "", "List of attacks which are used as fourth attacks. (comma separated)");
             isDebugging = Config.Bind<bool>("Settings", "Debugging", false, "Enable debug output");

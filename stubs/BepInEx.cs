@@ -1,5 +1,5 @@
-// Stands in for the BepInEx mod loader: the plug-in attribute, the plug-in base class and a small
-// working replacement of its config file.
+// Stands in for the BepInEx mod loader: the plug-in attribute and the plug-in base class, whose
+// Config is the plug-in's config file (stubs/BepInEx.Configuration.cs).
 using BepInEx.Configuration;
 using System;
 using System.IO;

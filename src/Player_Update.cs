@@ -133,7 +133,7 @@ namespace ValheimRidingAttack
                                     if (item == null && ValheimRidingAttack.enableModMode.Value)
                                     {
                                        // Find config attack
-                                        int secondaryCount = 1;
+                                        int weaponCount = 1;
                                         ItemDrop.ItemData lastWeapon = null;
                                         // The loop breaks at the second weapon, so a listed name
                                         // counts only if it is among the first two weapons; if
@@ -149,11 +149,11 @@ namespace ValheimRidingAttack
                                                 }
                                                 // Counting weapons only: with items [axe, food,
                                                 // bite], bite is weapon two.
-                                                if (secondaryCount == 2) {
+                                                if (weaponCount == 2) {
                                                     lastWeapon = weaponItem;
                                                     break;
                                                 }
-                                                secondaryCount++;
+                                                weaponCount++;
                                             }
                                         }
                                         if (item == null)
@@ -193,7 +193,7 @@ namespace ValheimRidingAttack
                                     if (item == null && ValheimRidingAttack.enableModMode.Value)
                                     {
                                         // Find config attack
-                                        int secondaryCount = 1;
+                                        int weaponCount = 1;
                                         ItemDrop.ItemData lastWeapon = null;
                                         // Breaks at the third weapon; only the first three weapons
                                         // are searched, and the third is the fallback.
@@ -205,12 +205,12 @@ namespace ValheimRidingAttack
                                                 {
                                                     item = weaponItem;
                                                 }
-                                                if (secondaryCount == 3)
+                                                if (weaponCount == 3)
                                                 {
                                                     lastWeapon = weaponItem;
                                                     break;
                                                 }
-                                                secondaryCount++;
+                                                weaponCount++;
                                             }
                                         }
                                         if (item == null)
@@ -246,7 +246,7 @@ namespace ValheimRidingAttack
                                     if (item == null && ValheimRidingAttack.enableModMode.Value)
                                     {
                                         // Find config attack
-                                        int secondaryCount = 1;
+                                        int weaponCount = 1;
                                         ItemDrop.ItemData lastWeapon = null;
                                         // Breaks at the fourth weapon; a creature with fewer than
                                         // four weapons and no name match yields a null item.
@@ -258,12 +258,12 @@ namespace ValheimRidingAttack
                                                 {
                                                     item = weaponItem;
                                                 }
-                                                if (secondaryCount == 4)
+                                                if (weaponCount == 4)
                                                 {
                                                     lastWeapon = weaponItem;
                                                     break;
                                                 }
-                                                secondaryCount++;
+                                                weaponCount++;
                                             }
                                         }
                                         if (item == null)
